@@ -72,9 +72,9 @@ public class CameraManager : Singleton<CameraManager>
         }
         transform.position = Vector3.zero;
         // A stored value of 0 means no last world; otherwise it is a 1-based world number.
-        if (Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj != 0)
+        if (Singleton<SaveManager>.Instance.lastWorld != 0)
         {
-            Singleton<LevelSelectionManager>.Instance.ScrollWorldLoading((int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1);
+            Singleton<LevelSelectionManager>.Instance.ScrollWorldLoading((int)Singleton<SaveManager>.Instance.lastWorld - 1);
         }
         else
         {
@@ -88,11 +88,11 @@ public class CameraManager : Singleton<CameraManager>
         yield return new WaitForSeconds(0.1f);
         Singleton<MainMenu>.Instance.AutoConnect();
         yield return new WaitForSeconds(0.25f);
-        if (Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj != 0)
+        if (Singleton<SaveManager>.Instance.lastWorld != 0)
         {
             // Caps the progress at length minus one, then takes progress/12 plus 5 per world. For
             // world 2 with progress 30, that is floor(30/12 + 5) = 7.
-            Singleton<ColorManager>.Instance.SetColorIndex(Mathf.FloorToInt(((int)Singleton<SaveManager>.Instance.QSkazLazesDazeWS[(int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1] == Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1) ? Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1) - 1 : (int)Singleton<SaveManager>.Instance.QSkazLazesDazeWS[(int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1]) / 12.0f + 5 * ((int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1)));
+            Singleton<ColorManager>.Instance.SetColorIndex(Mathf.FloorToInt(((int)Singleton<SaveManager>.Instance.normalProgress[(int)Singleton<SaveManager>.Instance.lastWorld - 1] == Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.lastWorld - 1) ? Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.lastWorld - 1) - 1 : (int)Singleton<SaveManager>.Instance.normalProgress[(int)Singleton<SaveManager>.Instance.lastWorld - 1]) / 12.0f + 5 * ((int)Singleton<SaveManager>.Instance.lastWorld - 1)));
         }
         else
         {
@@ -103,9 +103,9 @@ public class CameraManager : Singleton<CameraManager>
         // Update does not follow CurrentPos until loading has finished.
         canMove = true;
         Singleton<MainMenu>.Instance.StartIntro();
-        if (Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj != 0)
+        if (Singleton<SaveManager>.Instance.lastWorld != 0)
         {
-            Singleton<AudioManager>.Instance.LoadLastWMusic((int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj - 1);
+            Singleton<AudioManager>.Instance.LoadLastWMusic((int)Singleton<SaveManager>.Instance.lastWorld - 1);
         }
         else
             Singleton<AudioManager>.Instance.LoadLastWMusic(0);

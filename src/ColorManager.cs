@@ -23,7 +23,7 @@ public class ColorManager : Singleton<ColorManager>
     [SerializeField]
     public Colors[] HColors;
 
-    private Button btn;
+    private UnityEngine.UI.Button btn;
     private bool locked;
     private int lockedTheme;
     private bool lockedHardBool;
@@ -31,7 +31,7 @@ public class ColorManager : Singleton<ColorManager>
     // Use this for initialization
     public void Start()
     {
-        btn = GameObject.Find("LockColorsBtn").GetComponent<Button>();
+        btn = GameObject.Find("LockColorsBtn").GetComponent<UnityEngine.UI.Button>();
         locked = ObscuredPrefs.GetBool("lockedBool");
         if (locked)
         {

@@ -158,42 +158,42 @@ public class EventManager : Singleton<EventManager> {
 		if (FirstChapDone ()) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("1_chap");
 		}
-		if (Singleton<SaveManager>.Instance.SQlazldALlsdla [0].Count <= 0 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [0] >= 60) {
+		if (Singleton<SaveManager>.Instance.normalSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.normalProgress [0] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("1_world");
 			if (!PlayerPrefs.HasKey ("1_world")) {
 				PlayerPrefs.SetInt ("1_world", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:1_world:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.SQlazldALlsdla [1].Count <= 0 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [1] >= 60) {
+		if (Singleton<SaveManager>.Instance.normalSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.normalProgress [1] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("2_world");
 			if (!PlayerPrefs.HasKey ("2_world")) {
 				PlayerPrefs.SetInt ("2_world", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:2_world:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.SQlazldALlsdla [2].Count <= 0 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [2] >= 60) {
+		if (Singleton<SaveManager>.Instance.normalSkipped [2].Count <= 0 && Singleton<SaveManager>.Instance.normalProgress [2] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("3_world");
 			if (!PlayerPrefs.HasKey ("3_world")) {
 				PlayerPrefs.SetInt ("3_world", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:3_world:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.MQsmdlazLdkdf [0].Count <= 0 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [0] >= 60) {
+		if (Singleton<SaveManager>.Instance.hardSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.hardProgress [0] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("1_h_world");
 			if (!PlayerPrefs.HasKey ("1_h_world")) {
 				PlayerPrefs.SetInt ("1_h_world", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:1_h_world:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.MQsmdlazLdkdf [1].Count <= 0 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [1] >= 60) {
+		if (Singleton<SaveManager>.Instance.hardSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.hardProgress [1] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("2_h_world");
 			if (!PlayerPrefs.HasKey ("2_h_world")) {
 				PlayerPrefs.SetInt ("2_h_world", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:2_h_world:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.MQsmdlazLdkdf [2].Count <= 0 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [2] >= 60) {
+		if (Singleton<SaveManager>.Instance.hardSkipped [2].Count <= 0 && Singleton<SaveManager>.Instance.hardProgress [2] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("3_h_world");
 			if (!PlayerPrefs.HasKey ("3_h_world")) {
 				PlayerPrefs.SetInt ("3_h_world", 1);
@@ -202,26 +202,26 @@ public class EventManager : Singleton<EventManager> {
 		}
 		// Combined achievements repeat the per-world conditions for all three normal worlds, all
 		// three hard worlds, or both.
-		if (Singleton<SaveManager>.Instance.SQlazldALlsdla [0].Count <= 0 && Singleton<SaveManager>.Instance.SQlazldALlsdla [1].Count <= 0 && Singleton<SaveManager>.Instance.SQlazldALlsdla [2].Count <= 0
-				&& Singleton<SaveManager>.Instance.QSkazLazesDazeWS [0] >= 60 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [1] >= 60 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [2] >= 60) {
+		if (Singleton<SaveManager>.Instance.normalSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.normalSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.normalSkipped [2].Count <= 0
+				&& Singleton<SaveManager>.Instance.normalProgress [0] >= 60 && Singleton<SaveManager>.Instance.normalProgress [1] >= 60 && Singleton<SaveManager>.Instance.normalProgress [2] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("all_nrml_worlds");
 			if (!PlayerPrefs.HasKey ("all_nrml_worlds")) {
 				PlayerPrefs.SetInt ("all_nrml_worlds", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:all_nrml_worlds:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.MQsmdlazLdkdf [0].Count <= 0 && Singleton<SaveManager>.Instance.MQsmdlazLdkdf [1].Count <= 0 && Singleton<SaveManager>.Instance.MQsmdlazLdkdf [2].Count <= 0
-				&& Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [0] >= 60 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [1] >= 60 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [2] >= 60) {
+		if (Singleton<SaveManager>.Instance.hardSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.hardSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.hardSkipped [2].Count <= 0
+				&& Singleton<SaveManager>.Instance.hardProgress [0] >= 60 && Singleton<SaveManager>.Instance.hardProgress [1] >= 60 && Singleton<SaveManager>.Instance.hardProgress [2] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("all_hard_worlds");
 			if (!PlayerPrefs.HasKey ("all_hard_worlds")) {
 				PlayerPrefs.SetInt ("all_hard_worlds", 1);
 				GameAnalytics.NewDesignEvent ("Achievements:all_hard_worlds:Time:" + Mathf.Floor (timePlayedV / 60).ToString());
 			}
 		}
-		if (Singleton<SaveManager>.Instance.SQlazldALlsdla [0].Count <= 0 && Singleton<SaveManager>.Instance.SQlazldALlsdla [1].Count <= 0 && Singleton<SaveManager>.Instance.SQlazldALlsdla [2].Count <= 0
-				&& Singleton<SaveManager>.Instance.QSkazLazesDazeWS [0] >= 60 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [1] >= 60 && Singleton<SaveManager>.Instance.QSkazLazesDazeWS [2] >= 60 &&
-				Singleton<SaveManager>.Instance.MQsmdlazLdkdf [0].Count <= 0 && Singleton<SaveManager>.Instance.MQsmdlazLdkdf [1].Count <= 0 && Singleton<SaveManager>.Instance.MQsmdlazLdkdf [2].Count <= 0
-				&& Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [0] >= 60 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [1] >= 60 && Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [2] >= 60) {
+		if (Singleton<SaveManager>.Instance.normalSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.normalSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.normalSkipped [2].Count <= 0
+				&& Singleton<SaveManager>.Instance.normalProgress [0] >= 60 && Singleton<SaveManager>.Instance.normalProgress [1] >= 60 && Singleton<SaveManager>.Instance.normalProgress [2] >= 60 &&
+				Singleton<SaveManager>.Instance.hardSkipped [0].Count <= 0 && Singleton<SaveManager>.Instance.hardSkipped [1].Count <= 0 && Singleton<SaveManager>.Instance.hardSkipped [2].Count <= 0
+				&& Singleton<SaveManager>.Instance.hardProgress [0] >= 60 && Singleton<SaveManager>.Instance.hardProgress [1] >= 60 && Singleton<SaveManager>.Instance.hardProgress [2] >= 60) {
 			SA_Singleton<UM_GameServiceManager>.Instance.UnlockAchievement("all_levels");
 			if (!PlayerPrefs.HasKey ("all_levels")) {
 				PlayerPrefs.SetInt ("all_levels", 1);
@@ -474,13 +474,13 @@ public class EventManager : Singleton<EventManager> {
 	/// </summary>
 	bool FirstChapDone(){
 		bool result = true;
-		for (int i = 0; i < Singleton<SaveManager>.Instance.SQlazldALlsdla [0].Count; i++) {
-			if (Singleton<SaveManager>.Instance.SQlazldALlsdla [0] [i] <= 12) {
+		for (int i = 0; i < Singleton<SaveManager>.Instance.normalSkipped [0].Count; i++) {
+			if (Singleton<SaveManager>.Instance.normalSkipped [0] [i] <= 12) {
 				result = false;
 				break;
 			}
 		}
-		if (Singleton<SaveManager>.Instance.QSkazLazesDazeWS [0] < 12) {
+		if (Singleton<SaveManager>.Instance.normalProgress [0] < 12) {
 			result = false;
 		}
 		return result;

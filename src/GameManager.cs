@@ -77,7 +77,7 @@ public class GameManager : Singleton<GameManager>
                 Vector3 inputPos = Input.touchCount > 0
                     ? (Vector3)Input.touches[0].position
                     : Input.mousePosition;
-                Singleton<MenuParts>.Instance.OnSetPos(Camera.main.ScreenToWorldPoint(inputPos));
+                Singleton<MenuParts>.Instance.OnSetPos(Camera.main.ScreenToWorldPoint(inputPos), false);
             }
             break;
 #endregion
@@ -363,7 +363,7 @@ public class GameManager : Singleton<GameManager>
         CheckInput();
         if (CanRetry)
         {
-            if (Singleton<TouchManager>.Instance.CurrentGesture == TouchManager.Gestures.SwipeUp)
+            if (Singleton<TouchManager>.Instance.CurrentGesture == TouchManager.Gestures.DoubleTap)
             {
                 Retry();
                 Singleton<EventManager>.Instance.OnDT();
@@ -447,24 +447,24 @@ public class GameManager : Singleton<GameManager>
                 PlayerPrefs.SetString("didSlowMo", "lel, indeed u twat");
             }
 
-            // The next level index in the same world and mode is passed to SetLevelSaveUnlocked
-            // only when GetLevelSaveUnlocked returns true for it.
-            if (Singleton<SaveManager>.Instance.GetLevelSaveUnlocked(
+            // The next level index in the same world and mode is passed to SetWorldProgress
+            // only when IsAboveProgress returns true for it.
+            if (Singleton<SaveManager>.Instance.IsAboveProgress(
                     Singleton<LevelSelectionManager>.Instance.GetWorldIndex(),
                     Singleton<LevelObjectsManager>.Instance.GetLevelIndex()+1,
                     Singleton<LevelSelectionManager>.Instance.hardMode))
             {
-                Singleton<SaveManager>.Instance.SetLevelSaveUnlocked(
+                Singleton<SaveManager>.Instance.SetWorldProgress(
                     Singleton<LevelSelectionManager>.Instance.GetWorldIndex(),
                     Singleton<LevelObjectsManager>.Instance.GetLevelIndex()+1,
                     Singleton<LevelSelectionManager>.Instance.hardMode);
             }
 
-            Singleton<SaveManager>.Instance.SetLevelSaveDone(false, 
+            Singleton<SaveManager>.Instance.UpdateSkippedLevel(false, 
                 Singleton<LevelSelectionManager>.Instance.GetWorldIndex(),
                 Singleton<LevelObjectsManager>.Instance.GetLevelIndex(),
                 Singleton<LevelSelectionManager>.Instance.hardMode);
-            Singleton<SaveManager>.Instance.SetWorldSaveUnlocked(
+            Singleton<SaveManager>.Instance.SetLastWorld(
                 Singleton<LevelSelectionManager>.Instance.GetWorldIndex()); 
             Singleton<LevelSelectionManager>.Instance.RegenerateOnlyAtWorld(false,0,false);
             StartCoroutine(IFinishLevel());

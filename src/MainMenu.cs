@@ -88,9 +88,9 @@ public class MainMenu : Singleton<MainMenu> {
 	{
 		// The saved value is treated as one-based, and zero falls back to index 0. For example, 3
 		// continues at index 2.
-		if(Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj != 0)
+		if(Singleton<SaveManager>.Instance.lastWorld != 0)
 		{
-			Singleton<LevelSelectionManager>.Instance.Continue((int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj -1);
+			Singleton<LevelSelectionManager>.Instance.Continue((int)Singleton<SaveManager>.Instance.lastWorld -1);
 		}
 		else
 			Singleton<LevelSelectionManager>.Instance.Continue(0);
@@ -115,9 +115,9 @@ public class MainMenu : Singleton<MainMenu> {
 		// currently selected.
 		if(firstTime)
 		{
-			if(Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj != 0)
+			if(Singleton<SaveManager>.Instance.lastWorld != 0)
 			{
-				Singleton<LevelSelectionManager>.Instance.SetWorldIndex((int)Singleton<SaveManager>.Instance.QSZMdlfKEoKDejdj -1);
+				Singleton<LevelSelectionManager>.Instance.SetWorldIndex((int)Singleton<SaveManager>.Instance.lastWorld -1);
 			}
 			firstTime = false;
 		}
@@ -217,9 +217,9 @@ public class MainMenu : Singleton<MainMenu> {
 		// One-shot handler, added only by OnAchievements.
 		UM_GameServiceManager.OnPlayerConnected -= OnPlayerConnected;
 
-		if(!Singleton<SaveManager>.Instance.MzldffAKEfKeJGjzaefd())
+		if(!Singleton<SaveManager>.Instance.HasAutoConnect())
 		{
-			Singleton<SaveManager>.Instance.MSqlzMDlzMdlLazd();
+			Singleton<SaveManager>.Instance.EnableAutoConnect();
 		}
 		
 		if (SA_Singleton<UM_GameServiceManager>.Instance.ConnectionSate == UM_ConnectionState.CONNECTED)
@@ -375,7 +375,7 @@ public class MainMenu : Singleton<MainMenu> {
 	public void AutoConnect()
 	{
 		// Auto-connect at startup happens only when this check passes. Its handler is one-shot.
-		if(Singleton<SaveManager>.Instance.MzldffAKEfKeJGjzaefd())
+		if(Singleton<SaveManager>.Instance.HasAutoConnect())
 		{
 			UM_GameServiceManager.OnPlayerConnected += OnPlayerConnectedOnStartup;
 			SA_Singleton<UM_GameServiceManager>.Instance.Connect(); 

@@ -41,8 +41,8 @@ public class NextLevelManager : Singleton<NextLevelManager>
 
 		Singleton<GameManager>.Instance.Reset (false);
 		Singleton<GraphicsManager>.Instance.ClearChildren ();
-		// In hard mode without QSzdMPqsdZD, play returns to level selection without advancing.
-		if ((bool)Singleton<LevelSelectionManager>.Instance.hardMode && !Singleton<SaveManager>.Instance.QSzdMPqsdZD)
+		// In hard mode without isPremium, play returns to level selection without advancing.
+		if ((bool)Singleton<LevelSelectionManager>.Instance.hardMode && !Singleton<SaveManager>.Instance.isPremium)
 		{
 			ReturnToMenu ();
 			Debug.Log ("sale pirate");
@@ -54,7 +54,7 @@ public class NextLevelManager : Singleton<NextLevelManager>
 		int chaptIndex = Mathf.FloorToInt ((Singleton<LevelObjectsManager>.Instance.GetLevelIndex () == Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld () ? Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld () - 1
 		                                    : Singleton<LevelObjectsManager>.Instance.GetLevelIndex ()) / 12);
 		// A chapter failing both checks goes to the auto-watch path, and no level is loaded here.
-		if(!Singleton<SaveManager>.Instance.QSzdMPqsdZD && !Singleton<SaveManager>.Instance.OIusAzDqsFAzerfQSaz(Singleton<LevelSelectionManager>.Instance.GetWorldIndex(), chaptIndex))
+		if(!Singleton<SaveManager>.Instance.isPremium && !Singleton<SaveManager>.Instance.IsAdUnlocked(Singleton<LevelSelectionManager>.Instance.GetWorldIndex(), chaptIndex))
 		{
 			Singleton<LevelSelectionManager>.Instance.SetWorldAndChapterAtPos (false);
 			StartCoroutine(ILaunchAutoWatch(chaptIndex));
@@ -77,8 +77,8 @@ public class NextLevelManager : Singleton<NextLevelManager>
 				Singleton<LevelSelectionManager>.Instance.SetWorldIndex (Singleton<LevelSelectionManager>.Instance.GetWorldIndex () + 1);
 				// The new world's starting level comes from a per-world saved array, chosen by
 				// hard mode.
-				Singleton<LevelObjectsManager>.Instance.SetLevelIndex ((int)(Singleton<LevelSelectionManager>.Instance.hardMode ? Singleton<SaveManager>.Instance.QSmplaZsDsnwQszDHfHWS [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()] 
-				                                                                   : Singleton<SaveManager>.Instance.QSkazLazesDazeWS [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()]));
+				Singleton<LevelObjectsManager>.Instance.SetLevelIndex ((int)(Singleton<LevelSelectionManager>.Instance.hardMode ? Singleton<SaveManager>.Instance.hardProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()] 
+				                                                                   : Singleton<SaveManager>.Instance.normalProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()]));
 				// If that saved level is already past the world's end, play stops at level
 				// selection.
 				if (Singleton<LevelObjectsManager>.Instance.GetLevelIndex () >= Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld ())
@@ -93,7 +93,7 @@ public class NextLevelManager : Singleton<NextLevelManager>
 				chaptIndex = Mathf.FloorToInt (Singleton<LevelObjectsManager>.Instance.GetLevelIndex() / 12);
 
 				
-				if (!Singleton<SaveManager>.Instance.QSzdMPqsdZD && !Singleton<SaveManager>.Instance.OIusAzDqsFAzerfQSaz (Singleton<LevelSelectionManager>.Instance.GetWorldIndex (), chaptIndex))
+				if (!Singleton<SaveManager>.Instance.isPremium && !Singleton<SaveManager>.Instance.IsAdUnlocked (Singleton<LevelSelectionManager>.Instance.GetWorldIndex (), chaptIndex))
 				{
 					Singleton<LevelSelectionManager>.Instance.SetWorldAndChapterAtPos (false);
 					Singleton<AudioManager>.Instance.LoadMusic (false, Singleton<LevelSelectionManager>.Instance.GetWorldIndex (), 0);
@@ -163,8 +163,8 @@ public class NextLevelManager : Singleton<NextLevelManager>
 		Singleton<ColorManager>.Instance.ChangeColors ();
 		yield return new WaitForSeconds(1);
 
-		// After 1 s, the chapter is passed to LkdkZKZZKdaF.
-		Singleton<SaveManager>.Instance.LkdkZKZZKdaF (_chapt, true);
+		// After 1 s, the chapter is passed to ShowAd.
+		Singleton<SaveManager>.Instance.ShowAd (_chapt, true);
 	}
 
 	public void PlayAfterAd()

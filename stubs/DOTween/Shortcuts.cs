@@ -1,0 +1,97 @@
+// Replacement for DOTween's shortcut extensions (ShortcutExtensions, DOTweenModuleAudio, DOTweenModuleUI) the game calls.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DG.Tweening
+{
+    public static class ShortcutExtensions
+    {
+        public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.localScale, v => target.localScale = v, endValue, duration, DOTween.Lerp);
+        }
+
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        {
+            return DOTween.Make(target, () => target.localPosition,
+                v => target.localPosition = snapping ? new Vector3(MathF.Round(v.x), MathF.Round(v.y), MathF.Round(v.z)) : v,
+                endValue, duration, DOTween.Lerp);
+        }
+
+        // FastBeyond360 runs the euler angles straight to the end value (6000 turns many times); Fast takes the
+        // shorter way round on each axis.
+        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        {
+            Func<Vector3, Vector3, float, Vector3> lerp = DOTween.Lerp;
+            if (mode == RotateMode.Fast)
+            {
+                lerp = (a, b, t) => DOTween.Lerp(a, new Vector3(a.x + Turn(b.x - a.x), a.y + Turn(b.y - a.y), a.z + Turn(b.z - a.z)), t);
+            }
+            return DOTween.Make(target, () => target.eulerAngles, v => target.eulerAngles = v, endValue, duration, lerp);
+        }
+
+        public static Tweener DOFloat(this Material target, float endValue, string property, float duration)
+        {
+            return DOTween.Make(target, () => target.GetFloat(property), v => target.SetFloat(property, v), endValue, duration, DOTween.Lerp);
+        }
+
+        public static void DOKill(this Component target)
+        {
+            DOTween.Kill(target);
+        }
+
+        public static void DOKill(this Material target)
+        {
+            DOTween.Kill(target);
+        }
+
+        static float Turn(float degrees)
+        {
+            degrees %= 360;
+            return degrees > 180 ? degrees - 360 : degrees < -180 ? degrees + 360 : degrees;
+        }
+    }
+
+    public static class DOTweenModuleAudio
+    {
+        public static Tweener DOFade(this AudioSource target, float endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.volume, v => target.volume = v, endValue, duration, DOTween.Lerp);
+        }
+    }
+
+    public static class DOTweenModuleUI
+    {
+        public static Tweener DOFade(this Text target, float endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.color.a, v => target.color = WithAlpha(target.color, v), endValue, duration, DOTween.Lerp);
+        }
+
+        public static Tweener DOFade(this Image target, float endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.color.a, v => target.color = WithAlpha(target.color, v), endValue, duration, DOTween.Lerp);
+        }
+
+        public static Tweener DOColor(this Text target, Color endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.color, v => target.color = v, endValue, duration, DOTween.Lerp);
+        }
+
+        public static Tweener DOColor(this Image target, Color endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.color, v => target.color = v, endValue, duration, DOTween.Lerp);
+        }
+
+        public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration)
+        {
+            return DOTween.Make(target, () => target.anchoredPosition.y,
+                v => target.anchoredPosition = new Vector2(target.anchoredPosition.x, v), endValue, duration, DOTween.Lerp);
+        }
+
+        static Color WithAlpha(Color c, float a)
+        {
+            return new Color(c.r, c.g, c.b, a);
+        }
+    }
+}
