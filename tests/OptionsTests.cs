@@ -148,7 +148,7 @@ public class OptionsTests : SceneTest
         UM_InAppPurchaseManager.Instance.TestMarkPurchased("Premium");
         Driver.Click("RestoreBtn");
         Assert.True(Premium);
-        Assert.False(GameObject.Find("PremiumUI") != null);
+        Assert.Null(GameObject.Find("PremiumUI"));
         Assert.False(LevelSelectionManager.Instance.hardMode);
     }
 
