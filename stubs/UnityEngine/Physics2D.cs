@@ -511,8 +511,9 @@ namespace UnityEngine
                         {
                             pos += Mask(normal * depth, freezeX, freezeY);
                             mine = Shift(ownShapes[i], pos);
-                            v = Mask(Respond(v, normal, point, own[i], others[j], bodyOf[others[j]]), freezeX, freezeY);
                         }
+                        // A touching contact (within the slop) already answers, as its collision message is sent.
+                        v = Mask(Respond(v, normal, point, own[i], others[j], bodyOf[others[j]]), freezeX, freezeY);
                         if (!touchingPairs.Contains(p) && !enters.Exists(e => e.Pair.Equals(p)))
                         {
                             enters.Add(new Hit { Pair = p, Point = point, Normal = normal });
