@@ -8,20 +8,17 @@ namespace DG.Tweening
     public enum LoopType
     {
         Restart,
-        Yoyo,
-        Incremental
+        Yoyo
     }
 
     public enum RotateMode
     {
-        Fast,
         FastBeyond360
     }
 
     public enum PathType
     {
-        Linear,
-        CatmullRom
+        Linear
     }
 
     public delegate void TweenCallback();
@@ -103,7 +100,7 @@ namespace DG.Tweening
             return t;
         }
 
-        // a*(1-t) + b*t gives a at t = 0 and b at t = 1 exactly; t above 1 runs on (incremental loops).
+        // a*(1-t) + b*t gives a at t = 0 and b at t = 1 exactly.
         internal static float Lerp(float a, float b, float t)
         {
             return a * (1 - t) + b * t;
@@ -147,22 +144,17 @@ namespace DG.Tweening
             playing = false;
         }
 
-        // Puts the tween at "time" (0..duration, already mirrored for a backward Yoyo loop) of loop "k" of an incremental loop.
-        internal abstract void Set(float time, int k);
+        // Puts the tween at "time" (0..duration, already mirrored for a backward Yoyo loop).
+        internal abstract void Set(float time);
 
         internal virtual void Goto(int loop, float pos)
         {
-            Set(Mirror(loop, pos), Increments(loop));
+            Set(Mirror(loop, pos));
         }
 
         protected float Mirror(int loop, float pos)
         {
             return loopType == LoopType.Yoyo && loop % 2 == 1 ? duration - pos : pos;
-        }
-
-        protected int Increments(int loop)
-        {
-            return loopType == LoopType.Incremental ? loop : 0;
         }
 
         // Top-level tweens only: waits the delay, then moves on; completes (end value, OnComplete, kill) after all loops.
@@ -227,14 +219,14 @@ namespace DG.Tweening
             ease = Ease.OutQuad;
         }
 
-        internal override void Set(float time, int k)
+        internal override void Set(float time)
         {
             if (!started)
             {
                 start = getter();
                 started = true;
             }
-            setter(lerp(start, end, k + (duration > 0 ? EaseCurves.Evaluate(ease, time / duration) : 1)));
+            setter(lerp(start, end, duration > 0 ? EaseCurves.Evaluate(ease, time / duration) : 1));
         }
     }
 
@@ -268,16 +260,16 @@ namespace DG.Tweening
         {
             if (lastLoop >= 0 && loop != lastLoop)
             {
-                Set(Mirror(lastLoop, duration), Increments(lastLoop));
-                Set(Mirror(loop, 0), Increments(loop));
+                Set(Mirror(lastLoop, duration));
+                Set(Mirror(loop, 0));
             }
             lastLoop = loop;
-            Set(Mirror(loop, pos), Increments(loop));
+            Set(Mirror(loop, pos));
         }
 
         // The sequence ease maps its own time; children touched between the last position and the new one are
         // set in the direction of travel, so the one holding the new position is set last.
-        internal override void Set(float time, int k)
+        internal override void Set(float time)
         {
             float p = duration > 0 ? EaseCurves.Evaluate(ease, time / duration) * duration : 0;
             bool forward = p >= lastPos;
@@ -287,7 +279,7 @@ namespace DG.Tweening
                 Tween c = children[forward ? n : children.Count - 1 - n];
                 if (c.at <= hi && c.at + c.duration >= lo)
                 {
-                    c.Set(Math.Clamp(p - c.at, 0, c.duration), k);
+                    c.Set(Math.Clamp(p - c.at, 0, c.duration));
                 }
             }
             lastPos = p;

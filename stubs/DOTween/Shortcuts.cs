@@ -19,16 +19,10 @@ namespace DG.Tweening
                 endValue, duration, DOTween.Lerp);
         }
 
-        // FastBeyond360 runs the euler angles straight to the end value (6000 turns many times); Fast takes the
-        // shorter way round on each axis.
-        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        // FastBeyond360 runs the euler angles straight to the end value (6000 turns many times).
+        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
-            Func<Vector3, Vector3, float, Vector3> lerp = DOTween.Lerp;
-            if (mode == RotateMode.Fast)
-            {
-                lerp = (a, b, t) => DOTween.Lerp(a, new Vector3(a.x + Turn(b.x - a.x), a.y + Turn(b.y - a.y), a.z + Turn(b.z - a.z)), t);
-            }
-            return DOTween.Make(target, () => target.eulerAngles, v => target.eulerAngles = v, endValue, duration, lerp);
+            return DOTween.Make(target, () => target.eulerAngles, v => target.eulerAngles = v, endValue, duration, DOTween.Lerp);
         }
 
         public static Tweener DOFloat(this Material target, float endValue, string property, float duration)
@@ -44,12 +38,6 @@ namespace DG.Tweening
         public static void DOKill(this Material target)
         {
             DOTween.Kill(target);
-        }
-
-        static float Turn(float degrees)
-        {
-            degrees %= 360;
-            return degrees > 180 ? degrees - 360 : degrees < -180 ? degrees + 360 : degrees;
         }
     }
 

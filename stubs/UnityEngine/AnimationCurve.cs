@@ -20,15 +20,6 @@ namespace UnityEngine
             hasTangents = false;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            inSlope = inTangent;
-            outSlope = outTangent;
-            hasTangents = true;
-        }
-
         public float inTangent
         {
             get { return inSlope; }
@@ -51,11 +42,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         private Keyframe[] sorted;
-
-        public AnimationCurve()
-            : this(new Keyframe[0])
-        {
-        }
 
         public AnimationCurve(params Keyframe[] keys)
         {

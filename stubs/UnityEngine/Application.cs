@@ -114,12 +114,6 @@ namespace UnityEngine
             }
         }
 
-        public static void LogWarning(object message)
-        {
-            Add("Warning: " + message);
-            Console.Error.WriteLine("Warning: " + message);
-        }
-
         public static void LogError(object message)
         {
             Add("Error: " + message);

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: AudioClip, AudioSource and the audio mixer (state and play time only, nothing is heard)
 using System.Collections.Generic;
-using UnityEngine.Audio;
 
 namespace UnityEngine
 {
@@ -72,9 +71,6 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
         public int priority = 128;
-        public AudioMixerGroup outputAudioMixerGroup;
-        public int OneShotCount;
-        public AudioClip LastOneShot;
         private AudioClip source;
         private float vol = 1f;
         private float pitchValue = 1f;
@@ -165,22 +161,6 @@ namespace UnityEngine
             position = 0f;
         }
 
-        public void Pause()
-        {
-            Refresh();
-            if (playing)
-            {
-                position = Elapsed();
-                playing = false;
-            }
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            OneShotCount++;
-            LastOneShot = clip;
-        }
-
         private float Raw()
         {
             return position + Mathf.Max(0f, Time.unscaledTime - startTime) * pitchValue;
@@ -251,10 +231,5 @@ namespace UnityEngine.Audio
         {
             return parameters.TryGetValue(name, out value);
         }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer;
     }
 }

@@ -17,12 +17,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-    }
-
     public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
@@ -48,7 +42,6 @@ namespace UnityEngine
     {
         Frame,
         Seconds,
-        Realtime,
         Fixed,
         EndOfFrame,
         Routine
@@ -149,14 +142,6 @@ namespace UnityEngine
             if (was)
             {
                 ActivationChanged(root, false);
-            }
-        }
-
-        public static void Frames(int n)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                Frame();
             }
         }
 
@@ -547,11 +532,6 @@ namespace UnityEngine
                     c.wait = Wait.Seconds;
                     c.until = Time.timeD + ((WaitForSeconds)y).seconds;
                 }
-                else if (y is WaitForSecondsRealtime)
-                {
-                    c.wait = Wait.Realtime;
-                    c.until = Time.unscaledTimeD + ((WaitForSecondsRealtime)y).seconds;
-                }
                 else if (y is WaitForFixedUpdate)
                 {
                     c.wait = Wait.Fixed;
@@ -580,7 +560,6 @@ namespace UnityEngine
                 {
                     case Wait.Frame: ready = phase == Wait.Frame && c.yieldFrame < Time.frameCount; break;
                     case Wait.Seconds: ready = phase == Wait.Frame && c.yieldFrame < Time.frameCount && Time.timeD >= c.until - 1e-7; break;
-                    case Wait.Realtime: ready = phase == Wait.Frame && Time.unscaledTimeD >= c.until - 1e-7; break;
                     case Wait.Routine: ready = phase == Wait.Frame && c.waitFor.done; break;
                     default: ready = phase == c.wait; break;
                 }

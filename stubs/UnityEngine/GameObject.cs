@@ -181,21 +181,15 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string method, object arg = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string method, object arg)
         {
-            bool received = false;
             foreach (Component c in components.ToArray())
             {
                 MethodInfo m = c is MonoBehaviour && !c.destroyed ? EngineHost.FindMethod(c.GetType(), method) : null;
                 if (m != null)
                 {
-                    received = true;
                     EngineHost.Guard(() => m.Invoke(c, m.GetParameters().Length == 1 ? new object[] { arg } : null));
                 }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + method + " has no receiver on " + name);
             }
         }
 

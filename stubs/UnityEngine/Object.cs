@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Object, Component, Behaviour and MonoBehaviour (messages, Invoke, coroutines)
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -18,11 +17,6 @@ namespace UnityEngine
         public int GetInstanceID()
         {
             return id;
-        }
-
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
         }
 
         public override bool Equals(object o)
@@ -111,15 +105,9 @@ namespace UnityEngine
         public string tag { get { return go.tag; } set { go.tag = value; } }
 
         public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return go.GetComponent(t); }
         public T[] GetComponents<T>() where T : class { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class { return go.GetComponentsInChildren<T>(includeInactive); }
-
-        public void SendMessage(string method, object arg = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.SendMessage(method, arg, options);
-        }
     }
 
     public class Behaviour : Component
@@ -142,12 +130,6 @@ namespace UnityEngine
                 }
             }
         }
-    }
-
-    public enum SendMessageOptions
-    {
-        RequireReceiver,
-        DontRequireReceiver
     }
 
     public class MonoBehaviour : Behaviour

@@ -15,16 +15,11 @@ namespace UnityEngine
     public enum RigidbodyConstraints2D
     {
         None = 0,
-        FreezePositionX = 1,
-        FreezePositionY = 2,
-        FreezePosition = 3,
         FreezeRotation = 4,
-        FreezeAll = 7,
     }
 
     public enum CollisionDetectionMode2D
     {
-        Discrete = 0,
         Continuous = 1,
     }
 
@@ -201,11 +196,6 @@ namespace UnityEngine
         public Vector2 point;
         public Vector2 normal;
         public float distance;
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
 
         public static implicit operator bool(RaycastHit2D hit)
         {
@@ -457,9 +447,6 @@ namespace UnityEngine
             Vector2 v = b.velocity + (gravity * b.gravityScale + b.force * (1f / b.mass)) * dt;
             v = v * (1f / (1f + b.drag * dt));
             b.force = Vector2.zero;
-            bool freezeX = (b.constraints & RigidbodyConstraints2D.FreezePositionX) != 0;
-            bool freezeY = (b.constraints & RigidbodyConstraints2D.FreezePositionY) != 0;
-            v = Mask(v, freezeX, freezeY);
 
             // Own shapes are kept relative to the body so each substep only shifts them.
             Vector3 start = t.position;
@@ -509,11 +496,11 @@ namespace UnityEngine
                         touchingNow.Add(p);
                         if (depth > 0f)
                         {
-                            pos += Mask(normal * depth, freezeX, freezeY);
+                            pos += normal * depth;
                             mine = Shift(ownShapes[i], pos);
                         }
                         // A touching contact (within the slop) already answers, as its collision message is sent.
-                        v = Mask(Respond(v, normal, point, own[i], others[j], bodyOf[others[j]]), freezeX, freezeY);
+                        v = Respond(v, normal, point, own[i], others[j], bodyOf[others[j]]);
                         if (!touchingPairs.Contains(p) && !enters.Exists(e => e.Pair.Equals(p)))
                         {
                             enters.Add(new Hit { Pair = p, Point = point, Normal = normal });
@@ -527,11 +514,6 @@ namespace UnityEngine
             {
                 t.position = new Vector3(pos.x, pos.y, start.z);
             }
-        }
-
-        static Vector2 Mask(Vector2 v, bool freezeX, bool freezeY)
-        {
-            return new Vector2(freezeX ? 0f : v.x, freezeY ? 0f : v.y);
         }
 
         static Vector2 Respond(Vector2 v, Vector2 n, Vector2 point, Collider2D mine, Collider2D other, Rigidbody2D otherBody)
@@ -596,11 +578,11 @@ namespace UnityEngine
                 return;
             }
             GameObject go = self.gameObject;
-            go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage(message, arg);
             Rigidbody2D body = self.attachedRigidbody;
             if (body != null && body.gameObject != go)
             {
-                body.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+                body.gameObject.SendMessage(message, arg);
             }
         }
 

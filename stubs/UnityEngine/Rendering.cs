@@ -13,11 +13,6 @@ namespace UnityEngine
             this.center = center;
             extents = size * 0.5f;
         }
-
-        public Vector3 size
-        {
-            get { return extents * 2f; }
-        }
     }
 
     public class Shader : Object
@@ -44,7 +39,6 @@ namespace UnityEngine
         internal Renderer Owner;
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Material(Shader shader)
         {
@@ -57,7 +51,6 @@ namespace UnityEngine
             shader = source.shader;
             floats = new Dictionary<string, float>(source.floats);
             colors = new Dictionary<string, Color>(source.colors);
-            textures = new Dictionary<string, Texture>(source.textures);
         }
 
         public Color color
@@ -68,7 +61,7 @@ namespace UnityEngine
 
         public bool HasProperty(string name)
         {
-            return floats.ContainsKey(name) || colors.ContainsKey(name) || textures.ContainsKey(name);
+            return floats.ContainsKey(name) || colors.ContainsKey(name);
         }
 
         public void SetFloat(string name, float value)
@@ -92,17 +85,6 @@ namespace UnityEngine
             Color value;
             return colors.TryGetValue(name, out value) ? value : new Color(0f, 0f, 0f, 0f);
         }
-
-        public void SetTexture(string name, Texture value)
-        {
-            textures[name] = value;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            Texture value;
-            return textures.TryGetValue(name, out value) ? value : null;
-        }
     }
 
     public class MaterialPropertyBlock
@@ -121,21 +103,9 @@ namespace UnityEngine
             floats[name] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            return floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
         public void SetTexture(string name, Texture value)
         {
             textures[name] = value;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            Texture value;
-            return textures.TryGetValue(name, out value) ? value : null;
         }
 
         internal void CopyFrom(MaterialPropertyBlock other)
@@ -246,11 +216,6 @@ namespace UnityEngine
                 positions[index] = position;
             }
         }
-
-        public Vector3 GetPosition(int index)
-        {
-            return positions[index];
-        }
     }
 
     public class TrailRenderer : Renderer
@@ -269,32 +234,11 @@ namespace UnityEngine
         public bool enableEmission = true;
         public int EmittedTotal;
         private int count;
-        private bool playing;
-
-        public bool isPlaying
-        {
-            get { return playing; }
-        }
-
-        public int particleCount
-        {
-            get { return count; }
-        }
 
         public void Emit(int count)
         {
             this.count += count;
             EmittedTotal += count;
-        }
-
-        public void Play()
-        {
-            playing = true;
-        }
-
-        public void Stop()
-        {
-            playing = false;
         }
 
         public void Clear()

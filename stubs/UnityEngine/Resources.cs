@@ -10,18 +10,12 @@ namespace UnityEngine
     {
         private readonly byte[] data;
 
-        public TextAsset(string text)
-        {
-            data = Encoding.UTF8.GetBytes(text);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             data = bytes;
         }
 
         public string text { get { return Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return data; } }
     }
 
     public static class Resources
