@@ -80,6 +80,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return value.GetHashCode();
         }
 
+        public override string ToString()
+        {
+            return value.ToString();
+        }
     }
 
     // Values go to PlayerPrefs unchanged (a bool as the int 1 or 0). Nothing is encrypted, so nothing can be

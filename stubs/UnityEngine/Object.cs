@@ -19,6 +19,11 @@ namespace UnityEngine
             return id;
         }
 
+        public override string ToString()
+        {
+            return name + " (" + GetType().Name + ")";
+        }
+
         public override bool Equals(object o)
         {
             return ReferenceEquals(this, o) || (o == null && destroyed);
