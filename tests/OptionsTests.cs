@@ -256,7 +256,8 @@ public class OptionsTests : SceneTest
     {
         Driver.Tap("MailBtn");
         Driver.Seconds(0.5f);
-        Assert.True(LogHas("OpenURL: mailto:contact@support.example?subject=Issue on ULTRAFLOW 2"));
+        Assert.True(LogHas("OpenURL: mailto:contact@support.example?subject=Issue on "));
+        Assert.True(LogHas("&body=<please describe how the issue appeared, or just say hello! >\n\n"));
         Assert.True(LogHas("Connected to Billing Service :True\nBilling availability :True"));
         Assert.True(LogHas("Device model :" + SystemInfo.deviceModel));
         Driver.Tap("CreditsBtn");
