@@ -26,6 +26,7 @@ public static class Program
     public static int Main(string[] args)
     {
         string prefs = Path.Combine(AppContext.BaseDirectory, "playerprefs.txt");
+        bool fresh = false;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--prefs" && i + 1 < args.Length)
@@ -34,10 +35,7 @@ public static class Program
             }
             else if (args[i] == "--fresh")
             {
-                if (File.Exists(prefs))
-                {
-                    File.Delete(prefs);
-                }
+                fresh = true;
             }
             else if (args[i] == "--realtime")
             {
@@ -48,6 +46,10 @@ public static class Program
                 Console.WriteLine(Help);
                 return args[i] == "--help" || args[i] == "help" ? 0 : 2;
             }
+        }
+        if (fresh && File.Exists(prefs))
+        {
+            File.Delete(prefs);
         }
 
         Scene.Build(prefs);

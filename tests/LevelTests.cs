@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using UnityEngine.Advertisements;
@@ -103,6 +104,26 @@ public class LevelTests : SceneTest
         Assert.Equal(2, Progress(0));
         Assert.True(Save.IsAdUnlocked(1, 0));
         Assert.False(GameObject.Find("BlockTaps").GetComponent<UnityEngine.UI.Image>().enabled);
+    }
+
+    [Fact]
+    public void SkippingToAChaptersLastLevelAndWinningItPlaysTheNextChaptersAdThenItsFirstLevel()
+    {
+        OpenLevelSelection();
+        SkipToAndWinTheLastLevelOfWorldOne();
+        UntilPlaying("M2C1L01");
+        Driver.Back();
+        Driver.Seconds(2);
+        Driver.Tap("M2C1L12");
+        UntilPlaying("M2C1L12");
+        Assert.Equal(11, Skipped(1).Count);
+        Assert.False(Save.IsAdUnlocked(1, 1));
+        int ads = EngineHost.Log.Count(l => l.StartsWith("Ad: showing"));
+        Launch();
+        UntilPlaying("M2C2L01");
+        Assert.Equal(ads + 1, EngineHost.Log.Count(l => l.StartsWith("Ad: showing")));
+        Assert.True(Save.IsAdUnlocked(1, 1));
+        Assert.Equal(6, ColorManager.Instance.GetColorIndex());
     }
 
     [Fact]
