@@ -220,22 +220,22 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
     {
         for (int i = 0; i < GetNumberOfWorlds(); i++)
         {
-            RegenerateWorld(i, -1);
+            RegenerateWorld(i);
         }
     }
 
-    // Sets the current world's buttons from the save (only the given chapter's with
-    // _onlyChapter); _burst bursts the menu particles over that chapter, as after an ad.
+    // Sets the current world's buttons from the save; _burst bursts the menu particles over the
+    // given chapter, as after an ad.
     public void RegenerateOnlyAtWorld(bool _onlyChapter, int _chapter, bool _burst)
     {
-        RegenerateWorld(worldIndex, _onlyChapter ? _chapter : -1);
+        RegenerateWorld(worldIndex);
         if (_burst)
         {
             Singleton<MenuParts>.Instance.OnSetPos(worldPages[worldIndex].TransformPoint(new Vector3(0, -_chapter * chapterSpacing, 0)), true);
         }
     }
 
-    void RegenerateWorld(int _world, int _onlyChapter)
+    void RegenerateWorld(int _world)
     {
         if (buttons == null)
         {
@@ -261,10 +261,6 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
         List<ObscuredInt> skipped = Skipped(_world);
         for (int i = 0; i < length; i++)
         {
-            if (_onlyChapter >= 0 && i / 12 != _onlyChapter)
-            {
-                continue;
-            }
             list[i].name = LevelFileName(_world, i, hardMode);
             if (!IsChapterOpen(_world, i / 12))
             {

@@ -19,8 +19,9 @@ public static class UltraUtils
 
     private static readonly ConditionalWeakTable<GameObject, HiddenParts> hidden = new ConditionalWeakTable<GameObject, HiddenParts>();
 
-    // Hides or shows an object and its children for drawing (meshes, text meshes, lines, trails) and
-    // for physics (2D colliders) while it stays active: tags, searches and scripts still find it.
+    // Hides or shows an object for drawing (its own renderer) and for physics (its own 2D colliders)
+    // while it stays active: tags, searches and scripts still find it. Its children stay as they are:
+    // the callers fade them out themselves (a touch zone's lines, an exit's number).
     public static void SetVisible(this GameObject _go, bool _visible)
     {
         if (_go == null)
@@ -35,7 +36,7 @@ public static class UltraUtils
                 return;
             }
             _parts = new HiddenParts();
-            foreach (Renderer _r in _go.GetComponentsInChildren<Renderer>(true))
+            foreach (Renderer _r in _go.GetComponents<Renderer>())
             {
                 if (_r.enabled)
                 {
@@ -43,7 +44,7 @@ public static class UltraUtils
                     _parts.renderers.Add(_r);
                 }
             }
-            foreach (Collider2D _c in _go.GetComponentsInChildren<Collider2D>(true))
+            foreach (Collider2D _c in _go.GetComponents<Collider2D>())
             {
                 if (_c.enabled)
                 {
@@ -115,7 +116,7 @@ public static class UltraUtils
     public static T AddComponent<T>(GameObject _go, T _source) where T : Component
     {
         T _added = _go.AddComponent<T>();
-        if (_source == null)
+        if (ReferenceEquals(_source, null))
         {
             return _added;
         }

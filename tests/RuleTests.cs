@@ -148,6 +148,8 @@ public class RuleTests : SceneTest
         Assert.True(Until(() => Ball.transform.position.y < -3, 1));
         Assert.Equal(0, Ball.GetComponent<BallBehaviour>().GetSlowMoTZ());
         Assert.False(zone.GetComponent<Collider2D>().enabled);
+        LineRenderer circle = zone.transform.GetChild(0).GetComponent<LineRenderer>();
+        Assert.True(circle.enabled && circle.material.GetFloat("_Opacity") < 1);   // still drawn while it fades out
         Assert.True(Until(() => exit.transform.GetChild(0).childCount == 1, 1.5f));
         Assert.True(Until(() => !exit.IsVisible(), 2));
         Assert.Equal(GameManager.GameModes.Game, Mode);   // the other exit is still open
