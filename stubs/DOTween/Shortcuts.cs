@@ -1,5 +1,4 @@
 // Replacement for DOTween's shortcut extensions (ShortcutExtensions, DOTweenModuleAudio, DOTweenModuleUI) the game calls.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,9 +13,7 @@ namespace DG.Tweening
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
-            return DOTween.Make(target, () => target.localPosition,
-                v => target.localPosition = snapping ? new Vector3(MathF.Round(v.x), MathF.Round(v.y), MathF.Round(v.z)) : v,
-                endValue, duration, DOTween.Lerp);
+            return DOTween.Make(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, DOTween.Lerp);
         }
 
         // FastBeyond360 runs the euler angles straight to the end value (6000 turns many times).

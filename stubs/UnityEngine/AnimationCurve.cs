@@ -3,38 +3,16 @@ using System;
 
 namespace UnityEngine
 {
+    // A key with flat tangents, as new Keyframe(time, value) makes it.
     public struct Keyframe
     {
         public float time;
         public float value;
-        private float inSlope;
-        private float outSlope;
-        private bool hasTangents;
 
         public Keyframe(float time, float value)
         {
             this.time = time;
             this.value = value;
-            inSlope = 0f;
-            outSlope = 0f;
-            hasTangents = false;
-        }
-
-        public float inTangent
-        {
-            get { return inSlope; }
-            set { inSlope = value; hasTangents = true; }
-        }
-
-        public float outTangent
-        {
-            get { return outSlope; }
-            set { outSlope = value; hasTangents = true; }
-        }
-
-        internal bool HasTangents
-        {
-            get { return hasTangents; }
         }
     }
 
@@ -45,20 +23,11 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
+            sorted = (Keyframe[])keys.Clone();
+            Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
         }
 
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])sorted.Clone(); }
-            set
-            {
-                sorted = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(sorted, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        // Clamped outside the keys; Hermite between two keys with their tangents, linear when neither has any.
+        // Clamped outside the keys; Hermite between two keys with their flat tangents.
         public float Evaluate(float time)
         {
             if (sorted.Length == 0)
@@ -87,21 +56,7 @@ namespace UnityEngine
                 return k1.value;
             }
             float s = (time - k0.time) / dt;
-            if (!k0.HasTangents && !k1.HasTangents)
-            {
-                return k0.value + (k1.value - k0.value) * s;
-            }
-            float slope = (k1.value - k0.value) / dt;
-            float m0 = k0.HasTangents ? k0.outTangent : slope;
-            float m1 = k1.HasTangents ? k1.inTangent : slope;
-            if (float.IsInfinity(m0) || float.IsInfinity(m1))
-            {
-                return k0.value;
-            }
-            float s2 = s * s;
-            float s3 = s2 * s;
-            return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * m0
-                + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * m1;
+            return k0.value + (k1.value - k0.value) * s * s * (3f - 2f * s);
         }
     }
 }

@@ -56,7 +56,6 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -136,7 +135,6 @@ namespace UnityEngine
             if (touching)
             {
                 touch.phase = phase ?? (touchPos != last ? TouchPhase.Moved : TouchPhase.Stationary);
-                touch.deltaPosition = touchPos - last;
                 touch.position = touchPos;
             }
             current = touching ? new[] { touch } : new Touch[0];

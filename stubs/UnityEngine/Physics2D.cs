@@ -239,17 +239,14 @@ namespace UnityEngine
             public Vector2 Normal;
         }
 
-        static readonly Vector2 DefaultGravity = new Vector2(0f, -9.81f);
+        static readonly Vector2 gravity = new Vector2(0f, -9.81f);
         static HashSet<Pair> triggerPairs = new HashSet<Pair>();
         static HashSet<Pair> touchingPairs = new HashSet<Pair>();
-
-        public static Vector2 gravity { get; set; } = DefaultGravity;
 
         public static void ResetState()
         {
             triggerPairs = new HashSet<Pair>();
             touchingPairs = new HashSet<Pair>();
-            gravity = DefaultGravity;
         }
 
         internal static Shape PolygonShape(Transform t, Vector2 offset, Vector2[] local)

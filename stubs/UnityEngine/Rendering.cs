@@ -233,17 +233,14 @@ namespace UnityEngine
     {
         public bool enableEmission = true;
         public int EmittedTotal;
-        private int count;
 
         public void Emit(int count)
         {
-            this.count += count;
             EmittedTotal += count;
         }
 
         public void Clear()
         {
-            count = 0;
         }
     }
 

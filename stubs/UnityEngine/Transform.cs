@@ -66,15 +66,7 @@ namespace UnityEngine
 
         public void Rotate(float x, float y, float z, Space relativeTo = Space.Self)
         {
-            Quaternion q = Quaternion.Euler(x, y, z);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
+            localRotation = localRotation * Quaternion.Euler(x, y, z);
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
