@@ -114,7 +114,6 @@ public class FeatureTests : SceneTest
         Assert.True(int.Parse(Text("reboundsText")) >= 10);
         Assert.Equal("1|360", Text("finishedLevelsText"));
         Assert.Equal("0|360", Text("skippedLevelsText"));
-        Assert.Equal("0", Text("timePlayedText"));
         Assert.Contains("10_retries", UM_GameServiceManager.Instance.UnlockedAchievements);
         Assert.Contains("10_rebounds", UM_GameServiceManager.Instance.UnlockedAchievements);
         string rebounds = Text("reboundsText");

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
+using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
@@ -55,6 +56,8 @@ public class LevelTests : SceneTest
     [Fact]
     public void FirstLevelIsWonByADragAndTheNextOneLoads()
     {
+        GameAnalytics.Recorded.Clear();
+        UnityEngine.Analytics.Analytics.Recorded.Clear();
         OpenLevelSelection();
         Driver.Tap("M1C1L01");
         UntilPlaying("M1C1L01");
@@ -63,6 +66,8 @@ public class LevelTests : SceneTest
         Assert.Equal(GameManager.GameModes.Loading, Mode);
         Assert.Equal(1, Progress(0));
         Assert.Equal(1, (int)(ObscuredInt)Driver.Get(Save, "lastWorld"));
+        Assert.Contains("design Levels:M1C1L01:Retries = 0", GameAnalytics.Recorded);
+        Assert.Contains(UnityEngine.Analytics.Analytics.Recorded, e => e.StartsWith("custom Level Progression {positionName=M1L1"));
         UntilPlaying("M1C1L02");
     }
 
@@ -213,6 +218,7 @@ public class LevelTests : SceneTest
 
             Advertisement.NextResult = ShowResult.Skipped;
             Driver.Swipe("left");
+            Driver.Seconds(1);
             SkipToAndWinTheLastLevelOfWorldOne();
             Until(() => Mode == GameManager.GameModes.LevelSelection, 10);
             Driver.Seconds(1);
@@ -233,6 +239,7 @@ public class LevelTests : SceneTest
         Driver.Tap("M1C1L02");
         UntilPlaying("M1C1L02");
         Driver.Back();
+        Driver.Seconds(1);
         Driver.Tap("M1C1L01");
         UntilPlaying("M1C1L01");
         Launch();

@@ -1,5 +1,4 @@
 using System.Linq;
-using GameAnalyticsSDK;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -232,23 +231,6 @@ public class OptionsTests : SceneTest
         Boot();
         Assert.True(UM_GameServiceManager.Instance.IsConnected);
         Assert.Same(GameParameters.Instance.Solid, GameObject.Find("AchivementOutline").GetComponent<Image>().material);
-    }
-
-    [Fact]
-    public void LevelEndLogsItsAnalyticsEvents()
-    {
-        GameAnalytics.Recorded.Clear();
-        UnityEngine.Analytics.Analytics.Recorded.Clear();
-        Driver.Swipe("right");
-        Driver.Seconds(1);
-        Driver.Tap("M1C1L01");
-        Driver.Seconds(4);
-        Vector2 ball = Driver.ScreenPos(GameManager.Instance.Balls.First(b => b != null));
-        Driver.Drag(ball.x, ball.y, ball.x, ball.y - 300);
-        Driver.Seconds(4);
-        Assert.Equal(1, Progress);
-        Assert.Contains("design Levels:M1C1L01:Retries = 0", GameAnalytics.Recorded);
-        Assert.Contains(UnityEngine.Analytics.Analytics.Recorded, e => e.StartsWith("custom Level Progression {positionName=M1L1"));
     }
 
     [Fact]

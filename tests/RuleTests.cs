@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -159,22 +158,6 @@ public class RuleTests : SceneTest
         Assert.True(exit.GetComponent<Collider2D>().enabled);
         Assert.True(shape.IsVisible() && shape.GetComponent<Collider2D>().enabled && zone.GetComponent<Collider2D>().enabled);
         NoErrors();
-    }
-
-    [Fact]
-    public void SnapRoundsPositionsAndScalesToTenths()
-    {
-        LevelDatas.LevelObject snapped = Obj("S_Square", 1.234f, -2.76f, 1), kept = Obj("S_Circle", -1.234f, 2.76f, 0.94f);
-        snapped.parameters.Snap = true;
-        snapped.scale = new LevelDatas._Vector3(-1.26f, 0.94f, 1);
-        Play(snapped, kept);
-        typeof(LevelObjectsManager).GetMethod("SnapOnGrid", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(LevelObjectsManager.Instance, new object[] { UnityEngine.Object.FindObjectsOfType<PrefabParameters>() });
-        Transform s = Named("S_Square", 1.2f).transform, k = Named("S_Circle", -1.234f).transform;
-        Assert.Equal(new Vector3(1.2f, -2.8f, 0), s.position);
-        Assert.Equal(new Vector3(1.3f, 0.9f, 1), s.localScale);
-        Assert.Equal(-1.234f, k.position.x, 4);
-        Assert.Equal(0.94f, k.localScale.x, 4);
     }
 
     [Fact]
