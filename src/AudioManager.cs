@@ -140,12 +140,16 @@ public class AudioManager : Singleton<AudioManager>
         }
         worldIndex = _worldIndex;
         // Keeps drawing until the index differs from the previous one, so the same track never
-        // plays twice in a row. If the range can only yield one value, this loop never ends.
+        // plays twice in a row. If the range can only yield one value, that value is kept.
         while(lastMusicIndexTemp == lastMusicIndex)
         {
             // Range with int bounds excludes the max. For a world of length 4, assets give 1..3
             // and resources give 1..4; the asset index is then used minus one.
             lastMusicIndex = UnityEngine.Random.Range(1, MusicFoldersLenght[_worldIndex] + (loadFromResources ? 1 : 0));
+            if (MusicFoldersLenght[_worldIndex] + (loadFromResources ? 1 : 0) <= 2)
+            {
+                break;
+            }
         }
         // Pads single digits with a leading zero, so index 7 gives "Folder/07" and index 12 gives
         // "Folder/12".
@@ -180,9 +184,9 @@ public class AudioManager : Singleton<AudioManager>
             {
                 MusicContainer.GetChild(i).GetComponent<AudioSource>().DOKill();
                 MusicContainer.GetChild(i).GetComponent<AudioSource>().clip = _audio;
-                // If the carried time is past the new clip's end it is halved once; a 200 s
-                // position against a 150 s clip becomes 100 s.
-                if(time > _audio.length)
+                // If the carried time is past the new clip's end it is halved until it fits; a 200 s
+                // position against a 150 s clip becomes 100 s, against a 40 s clip 25 s.
+                while(_audio != null && time > _audio.length)
                 {
                     time /= 2;
                 }
@@ -213,6 +217,10 @@ public class AudioManager : Singleton<AudioManager>
         while (lastMusicIndexTemp == lastMusicIndex)
         {
             lastMusicIndex = UnityEngine.Random.Range(1, MusicFoldersLenght[_worldIndex] + (loadFromResources ? 1 : 0));
+            if (MusicFoldersLenght[_worldIndex] + (loadFromResources ? 1 : 0) <= 2)
+            {
+                break;
+            }
         }
         string s = (MusicFolders[_worldIndex] + "/" + (lastMusicIndex > 9 ? string.Empty : "0") + lastMusicIndex);
         AudioClip _audio = loadFromResources ? Resources.Load(s, typeof(AudioClip)) as AudioClip : Musics[_worldIndex].sources[lastMusicIndex - 1];
@@ -248,7 +256,7 @@ public class AudioManager : Singleton<AudioManager>
     }
 
     /// <summary>
-    /// Scans indices from 0 up to the folder length minus one and keeps only clips that exist, so
+    /// Scans indices from 1 up to the folder length and keeps only clips that exist, so
     /// gaps shift later clips to lower array slots.
     /// </summary>
     public void LoadAllMusics()
@@ -256,7 +264,7 @@ public class AudioManager : Singleton<AudioManager>
         for (int i = 0; i < 3; i++)
         {
             List<AudioClip> list = new List<AudioClip>();
-            for (int j = 0; j < MusicFoldersLenght[i]; j++)
+            for (int j = 1; j <= MusicFoldersLenght[i]; j++)
             {
                 string s = (MusicFolders[i] + "/" + (j > 9 ? string.Empty : "0") + j);
                 AudioClip _audio = Resources.Load(s, typeof(AudioClip)) as AudioClip;

@@ -601,7 +601,7 @@ public class BallBehaviour : MonoBehaviour
         {
             if ( _tz != null )
             {
-                if ( _tz.IsVisible ( ) && _tz.GetInstanceID ( ) == touchZones[ _count ].GetInstanceID ( ) )
+                if ( _tz.GetInstanceID ( ) == touchZones[ _count ].GetInstanceID ( ) )
                 {
                     Singleton<GameManager>.Instance.InactiveObjects.Add ( touchZones[ _count ] );
                     touchZones[ _count ].gameObject.GetComponent<PrefabParameters> ( ).FadeOut ( );

@@ -32,7 +32,7 @@ public class EffectManager : Singleton<EffectManager> {
         // otherwise.
         if (Time.timeScale != 1)
         {
-            child.GetComponent<Renderer>().sharedMaterial.color = Color.Lerp(child.GetComponent<Renderer>().sharedMaterial.color, color, 10 * Time.deltaTime);
+            child.GetComponent<Renderer>().sharedMaterial.color = Color.Lerp(child.GetComponent<Renderer>().sharedMaterial.color, color, 10 * Time.unscaledDeltaTime);
         }
         else
         {

@@ -273,7 +273,7 @@ public class GameManager : Singleton<GameManager>
 
             if (ball.GetComponent<Collider2D>().enabled)
             {
-                _b = ball.GetComponent<BallBehaviour>().SlowMoActive();
+                _b |= ball.GetComponent<BallBehaviour>().SlowMoActive();
             }
         }
 

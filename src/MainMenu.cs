@@ -35,6 +35,7 @@ public class MainMenu : Singleton<MainMenu> {
 		// Swapped, both would end up at Options' position.
 		Singleton<GameParameters>.Instance.Credits.position = Singleton<GameParameters>.Instance.Stats.position;
 		Singleton<GameParameters>.Instance.Stats.position = Singleton<GameParameters>.Instance.Options.position;
+		rends = GetComponentsInChildren<Renderer>(true);
 	}
 	public void HandleMenuActivation()
 	{
@@ -142,9 +143,9 @@ public class MainMenu : Singleton<MainMenu> {
 	public void SendMail()
 	{
 		// GetInfos output is appended to the mail body after a blank line.
-		Application.OpenURL ("mailto:contact@support.example?subject=Issue on ULTRAFLOW 2"
-			+ "&body=<please describe how the issue appeared, or just say hello! >\n\n" 
-			+Singleton<SaveManager>.Instance.GetInfos());
+		Application.OpenURL ("mailto:contact@support.example?subject=" + System.Uri.EscapeDataString("Issue on ULTRAFLOW 2")
+			+ "&body=" + System.Uri.EscapeDataString("<please describe how the issue appeared, or just say hello! >\n\n" 
+			+Singleton<SaveManager>.Instance.GetInfos()));
 	}
 
 	public void OnCredits()

@@ -839,7 +839,7 @@ public class SaveManager : Singleton<SaveManager>
 			{
 
 				case MNDialogResult.YES:
-				Application.OpenURL("mailto:support@studio.example?subject=Issue with Ad Service on PELRERIX 2&body=<please describe how the issue appeared>\n\n" + GetInfos());
+				Application.OpenURL("mailto:support@studio.example?subject=" + System.Uri.EscapeDataString("Issue with Ad Service on PELRERIX 2") + "&body=" + System.Uri.EscapeDataString("<please describe how the issue appeared>\n\n" + GetInfos()));
 
 				break;
 

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.UI;
@@ -166,6 +168,18 @@ public class FeatureTests : SceneTest
         Driver.Swipe("right");
         Driver.Seconds(0.5f);
         Assert.StartsWith("W2_", Playing());
+        // Worlds of one track each: changing worlds, or loading one again, keeps that track.
+        int[] lengths = F<int[]>(AudioManager.Instance, "MusicFoldersLenght");
+        lengths[0] = lengths[1] = 2;
+        Task change = Task.Run(() =>
+        {
+            Driver.Swipe("left");
+            Driver.Swipe("right");
+            Driver.Seconds(0.5f);
+            AudioManager.Instance.LoadLastWMusic(1);
+        });
+        Assert.True(change.Wait(TimeSpan.FromSeconds(20)));
+        Assert.Equal("W2_01", Playing());
         Assert.True(NoErrors());
     }
 

@@ -9,6 +9,8 @@ public class FlowTests : SceneTest
     public void BootReachesMainMenuAndSwipesOpenLevelSelectionAndOptions()
     {
         Assert.Equal(GameManager.GameModes.MainMenu, Mode);
+        // The menu's fade runs over its renderers (the intro's ball and exit are gone by now).
+        MainMenu.Instance.Fade(0.5f, false);
         Driver.Swipe("right");
         Assert.Equal(GameManager.GameModes.LevelSelection, Mode);
         Driver.Back();

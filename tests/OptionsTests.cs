@@ -238,10 +238,11 @@ public class OptionsTests : SceneTest
     {
         Driver.Tap("MailBtn");
         Driver.Seconds(0.5f);
-        Assert.True(LogHas("OpenURL: mailto:contact@support.example?subject=Issue on "));
-        Assert.True(LogHas("&body=<please describe how the issue appeared, or just say hello! >\n\n"));
-        Assert.True(LogHas("Connected to Billing Service :True\nBilling availability :True"));
-        Assert.True(LogHas("Device model :" + SystemInfo.deviceModel));
+        string mail = System.Uri.UnescapeDataString(EngineHost.Log.Single(l => l.StartsWith("OpenURL: mailto:")));
+        Assert.StartsWith("OpenURL: mailto:contact@support.example?subject=Issue on ", mail);
+        Assert.Contains("&body=<please describe how the issue appeared, or just say hello! >\n\n", mail);
+        Assert.Contains("Connected to Billing Service :True\nBilling availability :True", mail);
+        Assert.Contains("Device model :" + SystemInfo.deviceModel, mail);
         Driver.Tap("CreditsBtn");
         Driver.Seconds(1);
         Driver.Click("WebsiteBtn");

@@ -242,6 +242,19 @@ public class RuleTests : SceneTest
     }
 
     [Fact]
+    public void SlowMotionHoldsWhileAnyBallIsInItsZoneAndTheOverlayTintsOnRealTime()
+    {
+        Play(Obj("T_SlowMoTouchZoneCirc", -2, -3, 1.5f), Obj("Ball", -2, -3, 0.5f, Solid, 3), Obj("T_TouchZoneCirc", 2, -3, 1.5f), Obj("Ball", 2, -3, 0.5f, Solid, 3));
+        Assert.Equal(1f / 8, Time.timeScale);
+        // The last ball holds a plain zone only: the first one still keeps the slow motion.
+        GameManager.Instance.CheckSlowMoTZ();
+        Assert.Equal(1f / 8, Time.timeScale);
+        // Half a second of slow motion has brought the overlay close to its tint (alpha .35).
+        Assert.True(EffectManager.Instance.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial.color.a > 0.3f);
+        NoErrors();
+    }
+
+    [Fact]
     public void StartInEditorBuildsTheHeldLevelAndStartsIt()
     {
         LevelDatas.LevelObject moving = Obj("S_Square", -1, 1, 1);
