@@ -341,7 +341,7 @@ public class AudioManager : Singleton<AudioManager>
         }
         if (_go == null)
         {
-            _go = (GameObject)Instantiate(AudioSourcePrefab);
+            _go = Instantiate(AudioSourcePrefab);
             _go.GetComponent<AudioSource>().playOnAwake = false;
             _go.transform.parent = _parent;
             _go.transform.localPosition = Vector3.zero;

@@ -311,7 +311,7 @@ public class BallBehaviour : MonoBehaviour
                 _col.collider.gameObject.SetVisible ( false );
                 Singleton<EventManager>.Instance.shapesV++;
                 Singleton<EventManager>.Instance.ChecShapesAchievements ( );
-                Singleton<GraphicsManager>.Instance.CheckName ( false, (Vector2)_col.collider.gameObject.transform.position, _col.collider.gameObject.transform.rotation, _col.collider.gameObject.name, Mathf.RoundToInt ( _col.collider.gameObject.transform.localScale.sqrMagnitude*2.5f ), _col.collider.gameObject.transform.localScale );
+                Singleton<GraphicsManager>.Instance.CheckName ( false, _col.collider.gameObject.transform.position, _col.collider.gameObject.transform.rotation, _col.collider.gameObject.name, Mathf.RoundToInt ( _col.collider.gameObject.transform.localScale.sqrMagnitude*2.5f ), _col.collider.gameObject.transform.localScale );
             }
 
             if ( name != "BallContainer" )
@@ -321,7 +321,7 @@ public class BallBehaviour : MonoBehaviour
                     // Pitch rises as rebounds run out: with 10 total and 10 left it is (1 - 1) *
                     // .8 + .8 = .8, with 5 left it is 1.2, and with 1 left it is 1.52. A zero
                     // totRebounds gives a NaN or infinite pitch.
-                    float _percent = ( 1f - (float)GetComponent<PrefabParameters> ( ).Parameters.GenericValue / (float)totRebounds ) *.8f +.8f;
+                    float _percent = ( 1f - (float)GetComponent<PrefabParameters> ( ).Parameters.GenericValue / totRebounds ) *.8f +.8f;
                     GetComponent<PrefabParameters> ( ).Parameters.GenericValue--;
                     Singleton<AudioManager>.Instance.AddSFX ( Singleton<AudioManager>.Instance.RebondNormal, true, _percent );
                 }
@@ -384,9 +384,9 @@ public class BallBehaviour : MonoBehaviour
         {
             // Spreads the split balls evenly between -angle and +angle. With 3 balls _mod is .25,
             // .5 and .75, so _mod2 is -.5, 0 and .5. The two ends never reach the full angle.
-            float _mod = (float)( i + 1 ) / ( (float)numberOfBounce * 1f + 1f );
-            float _mod2 = ( _mod * 2 - 1 ) * 1f;
-            GameObject _ball = Instantiate ( ball, transform.position, Quaternion.identity ) as GameObject;
+            float _mod = ( i + 1 ) / ( numberOfBounce + 1f );
+            float _mod2 = _mod * 2 - 1;
+            GameObject _ball = Instantiate ( ball, transform.position, Quaternion.identity );
             _ball.name = "Ball";
             _ball.layer = 11;
             // GenericVector[1] is the rebound count each child starts with, and GenericVector[0]
@@ -443,7 +443,7 @@ public class BallBehaviour : MonoBehaviour
         // Each portal trip starts a fresh trail at the new position. The old trail stays behind
         // under the root. lifeTimers gets a matching entry, so both lists always share the same
         // index.
-        GameObject _clone = Instantiate ( trailRendererPrefab, GetComponent<Rigidbody2D> ( ).position, Quaternion.identity ) as GameObject;
+        GameObject _clone = Instantiate ( trailRendererPrefab, GetComponent<Rigidbody2D> ( ).position, Quaternion.identity );
         activeTrailIndex++;
         _clone.transform.SetParent ( transform );
         trailRenderers.Add ( _clone.GetComponent<TrailRenderer> ( ) );

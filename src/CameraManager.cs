@@ -74,7 +74,7 @@ public class CameraManager : Singleton<CameraManager>
         // A stored value of 0 means no last world; otherwise it is a 1-based world number.
         if (Singleton<SaveManager>.Instance.lastWorld != 0)
         {
-            Singleton<LevelSelectionManager>.Instance.ScrollWorldLoading((int)Singleton<SaveManager>.Instance.lastWorld - 1);
+            Singleton<LevelSelectionManager>.Instance.ScrollWorldLoading(Singleton<SaveManager>.Instance.lastWorld - 1);
         }
         else
         {
@@ -92,7 +92,7 @@ public class CameraManager : Singleton<CameraManager>
         {
             // Caps the progress at length minus one, then takes progress/12 plus 5 per world. For
             // world 2 with progress 30, that is floor(30/12 + 5) = 7.
-            Singleton<ColorManager>.Instance.SetColorIndex(Mathf.FloorToInt(((int)Singleton<SaveManager>.Instance.normalProgress[(int)Singleton<SaveManager>.Instance.lastWorld - 1] == Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.lastWorld - 1) ? Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, (int)Singleton<SaveManager>.Instance.lastWorld - 1) - 1 : (int)Singleton<SaveManager>.Instance.normalProgress[(int)Singleton<SaveManager>.Instance.lastWorld - 1]) / 12.0f + 5 * ((int)Singleton<SaveManager>.Instance.lastWorld - 1)));
+            Singleton<ColorManager>.Instance.SetColorIndex(Mathf.FloorToInt((Singleton<SaveManager>.Instance.normalProgress[Singleton<SaveManager>.Instance.lastWorld - 1] == Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, Singleton<SaveManager>.Instance.lastWorld - 1) ? Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld(true, Singleton<SaveManager>.Instance.lastWorld - 1) - 1 : (int)Singleton<SaveManager>.Instance.normalProgress[Singleton<SaveManager>.Instance.lastWorld - 1]) / 12.0f + 5 * (Singleton<SaveManager>.Instance.lastWorld - 1)));
         }
         else
         {
@@ -105,7 +105,7 @@ public class CameraManager : Singleton<CameraManager>
         Singleton<MainMenu>.Instance.StartIntro();
         if (Singleton<SaveManager>.Instance.lastWorld != 0)
         {
-            Singleton<AudioManager>.Instance.LoadLastWMusic((int)Singleton<SaveManager>.Instance.lastWorld - 1);
+            Singleton<AudioManager>.Instance.LoadLastWMusic(Singleton<SaveManager>.Instance.lastWorld - 1);
         }
         else
             Singleton<AudioManager>.Instance.LoadLastWMusic(0);

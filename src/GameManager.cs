@@ -297,8 +297,8 @@ public class GameManager : Singleton<GameManager>
             Singleton<EventManager>.Instance.slowMoV++;
             Singleton<EventManager>.Instance.CheckSlowMoAchievements();
         }
-        Time.timeScale = 1f / (float) Singleton<GameParameters>.Instance.SlowMoSpeedReduction;
-        Time.fixedDeltaTime = 0.016f / (float) Singleton<GameParameters>.Instance.SlowMoSpeedReduction;
+        Time.timeScale = 1f / Singleton<GameParameters>.Instance.SlowMoSpeedReduction;
+        Time.fixedDeltaTime = 0.016f / Singleton<GameParameters>.Instance.SlowMoSpeedReduction;
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ public class LevelObjectsManager : Singleton<LevelObjectsManager>
 
     public void SetLevelIndex(int num)
     {
-        LevelIndex = (int)num;
+        LevelIndex = num;
     }
 
     /// <summary>

@@ -101,7 +101,7 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
 
     int Progress(int _world)
     {
-        return hardMode ? (int)Singleton<SaveManager>.Instance.hardProgress[_world] : (int)Singleton<SaveManager>.Instance.normalProgress[_world];
+        return hardMode ? Singleton<SaveManager>.Instance.hardProgress[_world] : Singleton<SaveManager>.Instance.normalProgress[_world];
     }
 
     List<ObscuredInt> Skipped(int _world)
@@ -113,7 +113,7 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
     {
         for (int i = 0; i < _skipped.Count; i++)
         {
-            if ((int)_skipped[i] == _level)
+            if (_skipped[i] == _level)
             {
                 return true;
             }
@@ -123,7 +123,7 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
 
     bool IsChapterOpen(int _world, int _chapter)
     {
-        return (bool)Singleton<SaveManager>.Instance.isPremium || Singleton<SaveManager>.Instance.IsAdUnlocked(_world, _chapter);
+        return Singleton<SaveManager>.Instance.isPremium || Singleton<SaveManager>.Instance.IsAdUnlocked(_world, _chapter);
     }
 
     // Chapter of a level, the level held inside the world: a finished world (level = length)
@@ -285,7 +285,7 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
     // 3 columns by 4 rows per chapter, chapters one below the other on the world's page.
     LevelBtn CreateButton(int _world, int _level)
     {
-        GameObject go = Instantiate(levelBtnPrefab.gameObject) as GameObject;
+        GameObject go = Instantiate(levelBtnPrefab.gameObject);
         go.transform.SetParent(worldPages[_world], false);
         int j = _level % 12;
         go.transform.localPosition = new Vector3((j % 3 - 1) * btnSpacing, (1.5f - j / 3) * btnSpacing - (_level / 12) * chapterSpacing, 0);
@@ -314,7 +314,7 @@ public class LevelSelectionManager : Singleton<LevelSelectionManager>
     // Premium players switch between normal and hard mode; anyone else is put back in normal.
     public void SwitchHC()
     {
-        hardMode = !hardMode && (bool)Singleton<SaveManager>.Instance.isPremium;
+        hardMode = !hardMode && Singleton<SaveManager>.Instance.isPremium;
         RegenerateUI();
         SetAllWorldAndChapterAtPos();
         CheckAdsLeftText(Singleton<SaveManager>.Instance.isPremium);

@@ -91,7 +91,7 @@ public class MainMenu : Singleton<MainMenu> {
 		// continues at index 2.
 		if(Singleton<SaveManager>.Instance.lastWorld != 0)
 		{
-			Singleton<LevelSelectionManager>.Instance.Continue((int)Singleton<SaveManager>.Instance.lastWorld -1);
+			Singleton<LevelSelectionManager>.Instance.Continue(Singleton<SaveManager>.Instance.lastWorld -1);
 		}
 		else
 			Singleton<LevelSelectionManager>.Instance.Continue(0);
@@ -118,7 +118,7 @@ public class MainMenu : Singleton<MainMenu> {
 		{
 			if(Singleton<SaveManager>.Instance.lastWorld != 0)
 			{
-				Singleton<LevelSelectionManager>.Instance.SetWorldIndex((int)Singleton<SaveManager>.Instance.lastWorld -1);
+				Singleton<LevelSelectionManager>.Instance.SetWorldIndex(Singleton<SaveManager>.Instance.lastWorld -1);
 			}
 			firstTime = false;
 		}

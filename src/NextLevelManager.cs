@@ -42,7 +42,7 @@ public class NextLevelManager : Singleton<NextLevelManager>
 		Singleton<GameManager>.Instance.Reset (false);
 		Singleton<GraphicsManager>.Instance.ClearChildren ();
 		// In hard mode without isPremium, play returns to level selection without advancing.
-		if ((bool)Singleton<LevelSelectionManager>.Instance.hardMode && !Singleton<SaveManager>.Instance.isPremium)
+		if (Singleton<LevelSelectionManager>.Instance.hardMode && !Singleton<SaveManager>.Instance.isPremium)
 		{
 			ReturnToMenu ();
 			Debug.Log ("sale pirate");
@@ -77,8 +77,8 @@ public class NextLevelManager : Singleton<NextLevelManager>
 				Singleton<LevelSelectionManager>.Instance.SetWorldIndex (Singleton<LevelSelectionManager>.Instance.GetWorldIndex () + 1);
 				// The new world's starting level comes from a per-world saved array, chosen by
 				// hard mode.
-				Singleton<LevelObjectsManager>.Instance.SetLevelIndex ((int)(Singleton<LevelSelectionManager>.Instance.hardMode ? Singleton<SaveManager>.Instance.hardProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()] 
-				                                                                   : Singleton<SaveManager>.Instance.normalProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()]));
+				Singleton<LevelObjectsManager>.Instance.SetLevelIndex (Singleton<LevelSelectionManager>.Instance.hardMode ? Singleton<SaveManager>.Instance.hardProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()] 
+				                                                                   : Singleton<SaveManager>.Instance.normalProgress [Singleton<LevelSelectionManager>.Instance.GetWorldIndex ()]);
 				// If that saved level is already past the world's end, play stops at level
 				// selection.
 				if (Singleton<LevelObjectsManager>.Instance.GetLevelIndex () >= Singleton<LevelSelectionManager>.Instance.GetLentghOfCurrentWorld ())

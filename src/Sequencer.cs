@@ -109,7 +109,7 @@ public class Sequencer : MonoBehaviour {
 			if (SequenceType == SequenceTypes.Position && Singleton<TweenManager>.Instance.Positions.Count > 0) {
 				// Followers add their own offset from spawn, e.g. followed at (2,0), tween at
 				// (5,1), IniPos (4,1) gives (3,0).
-				tempPos += (Vector2)Singleton<TweenManager>.Instance.Positions [P] - GetComponent<PrefabParameters>().IniPos ;
+				tempPos += Singleton<TweenManager>.Instance.Positions [P] - GetComponent<PrefabParameters>().IniPos ;
 			}
 
 			GetComponent<Rigidbody2D> ().MovePosition (tempPos);
@@ -119,7 +119,7 @@ public class Sequencer : MonoBehaviour {
 
 			if (GetComponent<Rigidbody2D> () != null) {
 				if (SequenceType == SequenceTypes.Position && Singleton<TweenManager>.Instance.Positions.Count > 0) {
-					GetComponent<Rigidbody2D> ().MovePosition ((Vector2)Singleton<TweenManager>.Instance.Positions [P]);
+					GetComponent<Rigidbody2D> ().MovePosition (Singleton<TweenManager>.Instance.Positions [P]);
 				}
 				if (SequenceType == SequenceTypes.Rotation && Singleton<TweenManager>.Instance.Rotations.Count > 0 && Singleton<TweenManager>.Instance.Rotations[R] != float.NaN) {
 					GetComponent<Rigidbody2D> ().MoveRotation ((Singleton<TweenManager>.Instance.Rotations[R]));
