@@ -508,7 +508,6 @@ public class BallBehaviour : MonoBehaviour
 
         }
         timerToLerp = 1.2f;
-        BallBehaviour _this = gameObject.GetComponent<BallBehaviour> ( );
         if ( end )
         {
             transform.DOScale ( Vector3.one * .96f, .5f ).SetEase ( Ease.OutQuart );
@@ -536,7 +535,7 @@ public class BallBehaviour : MonoBehaviour
         transform.Rotate ( 0, 0, 50, Space.Self );
         // timerToLerp goes from 1.2 to 0 over 1.3s and shrinks the active trail's time, so the
         // trail retracts into the exit.
-        DOTween.To ( () => _this.timerToLerp, x => timerToLerp = x, 0f, 1.3f );
+        DOTween.To ( () => timerToLerp, x => timerToLerp = x, 0f, 1.3f );
         while ( timerToLerp >= .001f && trailRenderers[ activeTrailIndex ] != null )
         {
 
@@ -587,9 +586,7 @@ public class BallBehaviour : MonoBehaviour
         float sign = Mathf.Sign ( Vector3.Dot ( n, Vector3.Cross ( a, b ) ) );
 
         // angle in [-179,180]
-        float signed_angle = angle * sign;
-
-        return signed_angle;
+        return angle * sign;
     }
 
     public void RemoveCurrentTz ( GameObject _tz = null )

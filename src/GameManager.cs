@@ -395,10 +395,9 @@ public class GameManager : Singleton<GameManager>
     /// </summary>
     IEnumerator IWaitAndRetry(float _wait)
     {
-        float wait = _wait;
-        while (wait>0)
+        while (_wait>0)
         {
-            wait -= Time.deltaTime;
+            _wait -= Time.deltaTime;
             if (!CanRetry)
             {
                 restart = null;

@@ -52,7 +52,7 @@ public class GraphicsManager : Singleton<GraphicsManager>
     /// </summary>
     public void CheckName(bool rebound, Vector2 _pos, Quaternion _rot, string _name = "", int _emitNumber = 20, Vector3 _scale = default(Vector3), Vector3 _up = default(Vector3))
     {
-        ParticleSystem _part = new ParticleSystem();
+        ParticleSystem _part;
 
         if (rebound)
         {

@@ -150,11 +150,8 @@ public class Sequencer : MonoBehaviour {
 
 	public void SetVectorArray ()
 	{
-		Vector3 TempV;
 		for (int i = 0; i < PositionSequence.Length; i++) {
-			TempV = vectors [i];
-
-			PositionSequence[i].Vector = TempV;
+			PositionSequence[i].Vector = vectors [i];
 		}
 	}
 

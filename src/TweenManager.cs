@@ -139,9 +139,7 @@ public class TweenManager : Singleton<TweenManager>
         {
             if (_sequencer.PositionSequence != null)
             {
-                Vector2 _iniPos = new Vector2();
-
-                _iniPos = _sequencer.GetComponent<PrefabParameters>().IniPos;
+                Vector2 _iniPos = _sequencer.GetComponent<PrefabParameters>().IniPos;
                 Positions.Add(_iniPos);
                 int _p = Positions.Count - 1;
                 _sequencer.P = _p;
@@ -208,9 +206,7 @@ public class TweenManager : Singleton<TweenManager>
         {
             if (_sequencer.ScaleSequence != null)
             {
-                Vector2 _iniScale = new Vector2();
-
-                _iniScale = _sequencer.GetComponent<PrefabParameters>().IniScale;
+                Vector2 _iniScale = _sequencer.GetComponent<PrefabParameters>().IniScale;
                 Scales.Add(_iniScale);
                 int _s = Scales.Count - 1;
                 _sequencer.S = _s;
