@@ -41,7 +41,7 @@ public class GraphicsManager : Singleton<GraphicsManager>
             _part.transform.localScale = _scale;
         }
         else
-            _part.transform.localScale = new Vector3(1, 1, 1);
+            _part.transform.localScale = Vector3.one;
 
         _part.GetComponent<ParticleSystem>().Emit(_emitNumber);
     }

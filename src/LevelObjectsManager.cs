@@ -63,7 +63,7 @@ public class LevelObjectsManager : Singleton<LevelObjectsManager>
         {
             LevelName = string.Empty;
         }
-        boundsContainer.transform.position = new Vector3(0f, 0f, 0f);
+        boundsContainer.transform.position = Vector3.zero;
     }
 
     /// <summary>
