@@ -405,11 +405,11 @@ public class BallBehaviour : MonoBehaviour
 
     IEnumerator FadeText ( TextMesh _text, float _duration )
     {
-        float _duration2 = 0f;
-        while ( _duration2 < _duration )
+        float _elapsed = 0f;
+        while ( _elapsed < _duration )
         {
-            _text.color = Color.Lerp ( _text.color, UltraUtils.TrueClear, _duration2 / _duration );
-            _duration2 += Time.deltaTime;
+            _text.color = Color.Lerp ( _text.color, UltraUtils.TrueClear, _elapsed / _duration );
+            _elapsed += Time.deltaTime;
             yield return new WaitForEndOfFrame ( );
         }
 

@@ -33,14 +33,14 @@ public class IntroBall : MonoBehaviour
 
 	IEnumerator FadeText(TextMesh _text, float _duration)
 	{
-		float _duration2 = 0;
+		float _elapsed = 0;
 
-		while(_duration2 < _duration)
+		while(_elapsed < _duration)
 		{
 			// Lerps from the current colour each frame, so the fade speeds up as the ratio grows
 			// toward 1.
-			_text.color = Color.Lerp(_text.color, UltraUtils.TrueClear, _duration2 / _duration);
-			_duration2 += Time.deltaTime;
+			_text.color = Color.Lerp(_text.color, UltraUtils.TrueClear, _elapsed / _duration);
+			_elapsed += Time.deltaTime;
 			yield return new WaitForEndOfFrame();
 		}
 	}
@@ -53,8 +53,8 @@ public class IntroBall : MonoBehaviour
 		Singleton<CameraManager>.Instance.RumbleInstant(new Vector2(0.1f + normVelocityCoef, 0.1f + normVelocityCoef), 0.3f + normVelocityCoef);
 
 		// Gives a value between 2 and 14 from the same coefficient.
-		int name  = Mathf.RoundToInt(normVelocityCoef * 50f + 2);
-		Singleton<GraphicsManager>.Instance.CheckName(true, _col.contacts[0].point, Quaternion.identity, _col.collider.gameObject.name, name, Vector3.zero, _col.contacts[0].normal);
+		int particleRate = Mathf.RoundToInt(normVelocityCoef * 50f + 2);
+		Singleton<GraphicsManager>.Instance.CheckName(true, _col.contacts[0].point, Quaternion.identity, _col.collider.gameObject.name, particleRate, Vector3.zero, _col.contacts[0].normal);
 		Singleton<AudioManager>.Instance.AddSFX(Singleton<AudioManager>.Instance.RebondNormal, false);
 		GetComponent<TextMeshUpdater>().UpdateText(1.ToString());
 	}
